@@ -1,0 +1,7 @@
+namespace Gadgeteer.Modules.Community.XBee
+{
+    public sealed class ATCommands
+    {
+        public const string ND = "ND";
+    }
+}

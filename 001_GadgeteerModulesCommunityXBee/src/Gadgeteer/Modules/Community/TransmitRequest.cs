@@ -1,0 +1,7 @@
+namespace Gadgeteer.Modules.Community
+{
+    public class TransmitRequest
+    {
+        public byte[] Message { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Gadgeteer.Modules.Community.XBee
+{
+    /// <summary>
+    /// Represents the method that will handle the OnUploadStringCompleted event.
+    /// </summary>
+    /// <param name="sender">The XBee object that generated this event.</param>
+    /// <param name="e">An object that contains the event data, including date and time of the response.</param>
+    public delegate void UploadStringCompletedEventHandler (object sender, UploadStringCompletedEventArgs e);
+}
