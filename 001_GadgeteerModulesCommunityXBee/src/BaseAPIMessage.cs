@@ -20,7 +20,7 @@ namespace Gadgeteer.Modules.Community.XBee
                 throw new XBeeClientException("The message needs to be at least 6 bytes long to be valid API message");
             }
 
-            if (message[0] != (byte)APIMessageEnum.Start)
+            if (message[0] != (byte)APIMessageEnum.StartDelimiter)
             {
                 throw new XBeeClientException("The message started with something other than start delimiter");
             }

@@ -1,4 +1,3 @@
-using Gadgeteer.Modules.Community.XBee.MessageClasses;
 using System.Collections;
 
 namespace Gadgeteer.Modules.Community.XBee
@@ -67,7 +66,7 @@ namespace Gadgeteer.Modules.Community.XBee
             int receivedOkCount = 0;
             foreach (TransmitStatusReceivedEventArgs eArg in eventArgs)
             {
-                if (eArg.Result.DeliveryStatus == TransmitStatusMessage.DeliveryStatusEnum.OK)
+                if (eArg.Result.DeliveryStatus == 0x00)
                 {
                     receivedOkCount++;
                 }
@@ -85,7 +84,7 @@ namespace Gadgeteer.Modules.Community.XBee
                     throw new XBeeAssertFailed(eArg.Error.ToString());
                 }
 
-                if (eArg.Result.DeliveryStatus != TransmitStatusMessage.DeliveryStatusEnum.OK)
+                if (eArg.Result.DeliveryStatus != 0x00)
                 {
                     throw new XBeeAssertFailed("Deliver status was " + HexUtil.ToHexString((byte)eArg.Result.DeliveryStatus) + " but should be 0x00 (OK)");
                 }

@@ -21,7 +21,7 @@ namespace Gadgeteer.Modules.Community.XBee
             for (int i = 0; i < multipartMessage.Length; ++i)
             {
                 packetSize = (data.Length - totalBytesSent) >= maxPayloadPerPacket ? maxPayloadPerPacket : data.Length - totalBytesSent;
-                var packet = new byte[packetSize + 5];
+                var packet = new byte[packetSize + 4];
                 packet[0] = 124; // important
                 packet[1] = (byte)multipartMessage.Length; // important. This is the total number of packets in the complete message
                 packet[2] = (byte)i;

@@ -139,7 +139,7 @@ namespace Gadgeteer.Modules.Community.XBee
 
                 // Any event with an error or a non-OK command status fails the whole test before
                 // context.Peers is assigned, so Peers keeps its earlier value.
-                if (e.Result.CommandStatus != (byte)ATCommandStatus.OK)
+                if (e.Result.CommandStatus != (byte)APIMessageEnum.OK)
                 {
                     throw new XBeeAssertFailed("DiscoverNodes CommandStatus was not OK, it was " + HexUtil.ToHexString((byte)e.Result.CommandStatus));
                 }
@@ -210,7 +210,7 @@ namespace Gadgeteer.Modules.Community.XBee
                 throw new XBeeAssertFailed(eventArgs.Error.ToString());
             }
 
-            if (eventArgs.Result.CommandStatus != (byte)ATCommandStatus.OK)
+            if (eventArgs.Result.CommandStatus != (byte)APIMessageEnum.OK)
             {
                 throw new XBeeAssertFailed("CommandStatus not equal to OK, was " + HexUtil.ToHexString((byte)eventArgs.Result.CommandStatus));
             }

@@ -170,6 +170,18 @@ namespace Gadgeteer.Modules.Community.XBee
                 throw new XBeeClientException("Receive packet frame is too short: " + message.Length + " bytes");
             }
 
+            // The sender: the 64-bit source address at 4-11, the 16-bit one at 12-13 and the
+            // receive options at 14, each most significant byte first.
+            ulong sourceAddress = 0;
+            for (int i = 4; i < 12; i++)
+            {
+                sourceAddress = (sourceAddress << 8) + message[i];
+            }
+
+            SourceAddress64Bit = sourceAddress;
+            SourceNetworkAddress16Bit = (ushort)((message[12] << 8) + message[13]);
+            ReceiveOptions = message[14];
+
             int bytesRead = firstByte;
             // A first data byte of 0x7C marks a four-byte header holding the total packet count,
             // this packet's ordinal and the data type, in that order; the data then starts four

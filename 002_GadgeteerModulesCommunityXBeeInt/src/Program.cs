@@ -65,7 +65,7 @@ namespace Gadgeteer.Modules.Community.XBee.InteractiveConsole
                     case methodSend:
                         if (space > 0 && line.Length > space)
                         {
-                            string stringValue = line.Substring(space);
+                            string stringValue = line.Substring(space + 1);
                             xbeeClient.UploadStringAsync(stringValue);
                         }
                         else
