@@ -157,13 +157,12 @@ namespace Gadgeteer.Modules.Community.XBee
                     }
 
                     // Bytes 1-2 give the length of what follows before the checksum.
-                    byte[] message = new byte[3];
-                    message[0] = (byte)APIMessageEnum.StartDelimiter;
-                    message[1] = ReadByte();
-                    message[2] = ReadByte();
-                    int length = (message[1] << 8) + message[2];
-                    byte[] frame = new byte[length + 4];
-                    Array.Copy(message, frame, 3);
+                    byte msb = ReadByte();
+                    byte lsb = ReadByte();
+                    byte[] frame = new byte[(msb << 8) + lsb + 4];
+                    frame[0] = (byte)APIMessageEnum.StartDelimiter;
+                    frame[1] = msb;
+                    frame[2] = lsb;
                     for (int i = 3; i < frame.Length; i++)
                     {
                         frame[i] = ReadByte();
@@ -204,80 +203,75 @@ namespace Gadgeteer.Modules.Community.XBee
             return (byte)value;
         }
 
+        /// <summary>
+        /// Parses the frame by its type byte and raises its kind's event. A frame that fails to
+        /// parse raises the event with the exception in Error and a null result. Other frame types
+        /// are skipped.
+        /// </summary>
         private void Dispatch(byte[] frame)
         {
+            BaseAPIMessage message = null;
+            Exception error = null;
+            try
+            {
+                switch (frame[3])
+                {
+                    case (byte)APIMessageEnum.ATResponse:
+                        message = APIMessageFactory.CreateATResponse(frame);
+                        break;
+                    case (byte)APIMessageEnum.TransmitStatus:
+                        message = APIMessageFactory.CreateTransmitStatus(frame);
+                        break;
+                    case (byte)APIMessageEnum.TransmitReceive:
+                        message = APIMessageFactory.CreateTransmitReceive(frame);
+                        break;
+                    default:
+                        return;
+                }
+            }
+            catch (Exception e)
+            {
+                error = e;
+            }
+
             switch (frame[3])
             {
                 case (byte)APIMessageEnum.ATResponse:
-                    OnATResponse(frame);
+                    if (message is NodeDiscoveryResponse)
+                    {
+                        if (DiscoverNodesCompleted != null)
+                        {
+                            DiscoverNodesCompleted(this, new DiscoverNodesCompletedEventArgs((NodeDiscoveryResponse)message, null, false, null));
+                        }
+                    }
+                    else if (ATResponseReceived != null)
+                    {
+                        ATResponseReceived(this, new ATResponseReceivedEventArgs((ATResponse)message, error, false, null));
+                    }
                     break;
                 case (byte)APIMessageEnum.TransmitStatus:
-                    TransmitStatus status = null;
-                    Exception statusError = null;
-                    try
-                    {
-                        status = APIMessageFactory.CreateTransmitStatus(frame);
-                    }
-                    catch (Exception e)
-                    {
-                        statusError = e;
-                    }
-
                     if (TransmitStatusReceived != null)
                     {
-                        TransmitStatusReceived(this, new TransmitStatusReceivedEventArgs(status, statusError, false, null));
+                        TransmitStatusReceived(this, new TransmitStatusReceivedEventArgs((TransmitStatus)message, error, false, null));
                     }
                     break;
-                case (byte)APIMessageEnum.TransmitReceive:
-                    OnTransmitReceive(frame);
+                default:
+                    if (TransmitReceive != null)
+                    {
+                        TransmitReceive(this, new TransmitReceiveEventArgs((TransmitReceive)message, error, false, null));
+                    }
+
+                    OnTransmitReceive((TransmitReceive)message);
                     break;
             }
         }
 
-        private void OnATResponse(byte[] frame)
+        /// <summary>
+        /// A frame without a multipart header is a string. Multipart packets are kept per sender
+        /// until TotalPacketCount have come, then joined in MessageOrdinal order.
+        /// </summary>
+        private void OnTransmitReceive(TransmitReceive received)
         {
-            ATResponse response = null;
-            Exception error = null;
-            try
-            {
-                response = APIMessageFactory.CreateATResponse(frame);
-            }
-            catch (Exception e)
-            {
-                error = e;
-            }
-
-            if (response is NodeDiscoveryResponse)
-            {
-                if (DiscoverNodesCompleted != null)
-                {
-                    DiscoverNodesCompleted(this, new DiscoverNodesCompletedEventArgs((NodeDiscoveryResponse)response, null, false, null));
-                }
-            }
-            else if (ATResponseReceived != null)
-            {
-                ATResponseReceived(this, new ATResponseReceivedEventArgs(response, error, false, null));
-            }
-        }
-
-        private void OnTransmitReceive(byte[] frame)
-        {
-            TransmitReceive received = null;
-            Exception error = null;
-            try
-            {
-                received = APIMessageFactory.CreateTransmitReceive(frame);
-            }
-            catch (Exception e)
-            {
-                error = e;
-            }
-
-            if (TransmitReceive != null)
-            {
-                TransmitReceive(this, new TransmitReceiveEventArgs(received, error, false, null));
-            }
-
             if (received == null)
             {
                 return;
@@ -303,20 +297,14 @@ namespace Gadgeteer.Modules.Community.XBee
             }
 
             m_multipartMessages.Remove(received.SourceAddress64Bit);
-            int length = 0;
-            foreach (byte[] part in parts.Values)
-            {
-                length += part.Length;
-            }
-
-            byte[] data = new byte[length];
-            int offset = 0;
+            MemoryStream joined = new MemoryStream();
             for (int i = 0; i < received.TotalPacketCount; i++)
             {
                 byte[] part = (byte[])parts[i];
-                Array.Copy(part, 0, data, offset, part.Length);
-                offset += part.Length;
+                joined.Write(part, 0, part.Length);
             }
+
+            byte[] data = joined.ToArray();
 
             switch (received.MessageDataType)
             {
