@@ -19,7 +19,6 @@ namespace Gadgeteer.Modules.Community.XBee
     {
         #region Fields
         private SerialPort m_serialPort;
-        private Thread m_readThread;
         private object m_dispatchLock = new object();
         private ushort m_correlationId;
         private bool m_recordBytesReceivedHistory;
@@ -59,9 +58,9 @@ namespace Gadgeteer.Modules.Community.XBee
                 throw new IOException("Can't open " + m_serialPort.PortName, e);
             }
 
-            m_readThread = new Thread(ReadFrames);
-            m_readThread.IsBackground = true;
-            m_readThread.Start();
+            Thread readThread = new Thread(ReadFrames);
+            readThread.IsBackground = true;
+            readThread.Start();
         }
         #endregion
 
