@@ -167,9 +167,9 @@ def main():
         os.remove(link)
     os.symlink(os.ttyname(slave), link)
     radio = Radio(master, args.nodes)
-    say("radio ready on %s" % link)
     for node in radio.nodes:
         say("%s: SH %08X SL %08X MY %04X" % (node.identifier, node.sh, node.sl, node.my))
+    say("radio ready on %s" % link)
     pending = b""
     try:
         while True:

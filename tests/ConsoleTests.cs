@@ -27,7 +27,7 @@ public class ConsoleTests
         Radio.WaitFor(() => Printed().Contains("TestName: SmallUploadDataAsyncTest"), 30000);
         radio.Send("picture " + Path.Combine(AppContext.BaseDirectory, "small.bmp"));
         radio.Send("string hi there");
-        Radio.WaitFor(() => Printed().Contains("hi there"));
+        Radio.WaitFor(() => Printed().Contains("hi there") && radio.Output.Contains("hello radio"));
         console.StandardInput.WriteLine("exit");
         console.StandardInput.Flush();
         Assert.True(console.WaitForExit(10000));

@@ -74,10 +74,12 @@ public class XBeeClientTests : IClassFixture<RadioFixture>
 
         Assert.Equal(6, statuses.Count(e => e.Error == null && e.Result.DeliveryStatus == 0));
         Assert.Equal(2, completed.Count(e => e.Error == null));
+        string dataLine = "message to NODE1 (Data, 100 bytes): " + Convert.ToHexString(data).Chunk(2).Select(c => new string(c)).Aggregate((a, b) => a + " " + b);
+        Radio.WaitFor(() => m_fixture.Radio.Output.Contains(dataLine));
         string output = m_fixture.Radio.Output;
         Assert.Contains("message to broadcast (String, 120 bytes): " + text, output);
         Assert.Contains("message to NODE1 (String, 120 bytes): " + text, output);
-        Assert.Contains("message to NODE1 (Data, 100 bytes): " + Convert.ToHexString(data).Chunk(2).Select(c => new string(c)).Aggregate((a, b) => a + " " + b), output);
+        Assert.Contains(dataLine, output);
     }
 
     [Fact]
