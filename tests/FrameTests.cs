@@ -52,6 +52,7 @@ public class FrameTests
         Assert.Equal((0x0012A200u, 0x40B05021u, (ushort)0x1A21, "NODE1", DeviceTypeEnum.EndDevice),
             (node.SerialNumberHigh, node.SerialNumberLow, node.MyAddress, node.NodeIdentifier, node.DeviceType));
         Assert.Contains("NODE1", response.ToString());
+        Assert.Contains("ERROR", APIMessageFactory.CreateATResponse(Frame(0x88, 4, (byte)'S', (byte)'H', 1)).ToString());
     }
 
     [Fact]

@@ -90,6 +90,8 @@ namespace Gadgeteer.Modules.Community.XBee
         protected virtual string CommandDataToString()
         {
             string returnedValueString = string.Empty;
+            if (CommandStatus != 0)
+                return returnedValueString;
 
             switch (ATCommand)
             {

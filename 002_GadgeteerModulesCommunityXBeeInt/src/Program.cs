@@ -23,6 +23,8 @@ namespace Gadgeteer.Modules.Community.XBee.InteractiveConsole
 
                 while (!Int32.TryParse(comport, out com))
                 {
+                        if (comport == null)
+                            return;
                         Console.WriteLine("Invalid format, enter a number.");
                         comport = Console.ReadLine();
                 }
@@ -47,10 +49,10 @@ namespace Gadgeteer.Modules.Community.XBee.InteractiveConsole
             Console.WriteLine("Enter 'send {your message}' to broadcast send a message, for example, 'send hello world!'");
             string line = string.Empty;
             const string methodSend = "send";
-            while ((line = Console.ReadLine().ToLower()) != "exit")
+            while ((line = Console.ReadLine()) != null && line.ToLower() != "exit")
             {
                 int space = line.IndexOf(' ');
-                string method = space > 0 ? line.Substring(0, space) : line;
+                string method = (space > 0 ? line.Substring(0, space) : line).ToLower();
 
                 switch (method)
                 {
@@ -85,10 +87,12 @@ namespace Gadgeteer.Modules.Community.XBee.InteractiveConsole
             Console.WriteLine("Picture received, " + e.Data.Length + " total bytes.");
             using (MemoryStream ms = new MemoryStream(e.Data, false))
             {
-                Bitmap b = new Bitmap(ms);
-                string filename = "receivedImage.bmp";
-                b.Save(filename);
-                Console.WriteLine(filename);
+                using (Bitmap b = new Bitmap(ms))
+                {
+                    string filename = "receivedImage.bmp";
+                    b.Save(filename);
+                    Console.WriteLine(filename);
+                }
             }
         }
 
