@@ -14,26 +14,26 @@ namespace Gadgeteer.Modules.Community.XBee
 
         public static ATResponse CreateATResponse(byte[] message)
         {
-            ATResponse aTResponse = null;
+            ATResponse atResponse = null;
 
             if (message == null || message.Length < 7)
             {
                 throw new XBeeClientException("The message is too short to contain an AT command");
             }
 
-            var aTCommand = new string(new[] { Convert.ToChar(message[5]), Convert.ToChar(message[6]) });
-            switch (aTCommand)
+            var atCommand = new string(new[] { Convert.ToChar(message[5]), Convert.ToChar(message[6]) });
+            switch (atCommand)
             {
                 case ATCommands.ND:
-                    aTResponse = new NodeDiscoveryResponse();
+                    atResponse = new NodeDiscoveryResponse();
                     break;
                 default:
-                    aTResponse = new ATResponse();
+                    atResponse = new ATResponse();
                     break;
             }
 
-            aTResponse.Parse(message);
-            return aTResponse;
+            atResponse.Parse(message);
+            return atResponse;
         }
 
         public static TransmitReceive CreateTransmitReceive(byte[] message)

@@ -13,7 +13,7 @@ namespace Gadgeteer.Modules.Community.XBee
         {
             DataToSend = dataToSend;
             NumExpectedPackets = numExpectedPackets;
-            IsBroadast = isBroadcast;
+            IsBroadcast = isBroadcast;
         }
 
         public byte[] DataToSend
@@ -28,7 +28,7 @@ namespace Gadgeteer.Modules.Community.XBee
             set { numExpectedPackets = value; }
         }
 
-        public bool IsBroadast
+        public bool IsBroadcast
         {
             get { return isBroadcast; }
             set { isBroadcast = value; }
@@ -47,7 +47,7 @@ namespace Gadgeteer.Modules.Community.XBee
 
         public override void Act (TestContext context)
         {
-            if (IsBroadast)
+            if (IsBroadcast)
             {
                 context.XBee.UploadDataAsync(DataToSend);
             }
@@ -62,7 +62,7 @@ namespace Gadgeteer.Modules.Community.XBee
 
         public override void Assert(TestContext context)
         {
-            int expectedCount = IsBroadast ? NumExpectedPackets : (context.Peers.Length * NumExpectedPackets);
+            int expectedCount = IsBroadcast ? NumExpectedPackets : (context.Peers.Length * NumExpectedPackets);
             int receivedOkCount = 0;
             foreach (TransmitStatusReceivedEventArgs eArg in eventArgs)
             {

@@ -14,7 +14,7 @@ namespace Gadgeteer.Modules.Community.XBee
         {
             StringToSend = stringToSend;
             NumExpectedPackets = numExpectedPackets;
-            IsBroadast = isBroadcast;
+            IsBroadcast = isBroadcast;
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace Gadgeteer.Modules.Community.XBee
         }
 
         private bool m_isBroadcast;
-        public bool IsBroadast
+        public bool IsBroadcast
         {
             get { return m_isBroadcast; }
             set { m_isBroadcast = value; }
@@ -57,7 +57,7 @@ namespace Gadgeteer.Modules.Community.XBee
 
         public override void Act(TestContext context)
         {
-            if (IsBroadast)
+            if (IsBroadcast)
             {
                 context.XBee.UploadStringAsync(StringToSend);
             }
@@ -76,7 +76,7 @@ namespace Gadgeteer.Modules.Community.XBee
         {
             // Each send is expected to yield NumExpectedPackets statuses, so peer sends scale with
             // the peer count. Example: 3 peers and 9 packets expect 27 OK statuses.
-            int expectedStringsSent = (IsBroadast) ? NumExpectedPackets : (context.Peers.Length * NumExpectedPackets);
+            int expectedStringsSent = (IsBroadcast) ? NumExpectedPackets : (context.Peers.Length * NumExpectedPackets);
             int numOK = 0;
             foreach (TransmitStatusReceivedEventArgs e in eventArgs)
             {

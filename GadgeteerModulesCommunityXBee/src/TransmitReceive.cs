@@ -106,16 +106,16 @@ namespace Gadgeteer.Modules.Community.XBee
             }
         }
 
-        private MessageDataTypeEnum m_multipartType;
+        private MessageDataTypeEnum m_messageDataType;
         public MessageDataTypeEnum MessageDataType
         {
             get
             {
-                return m_multipartType;
+                return m_messageDataType;
             }
             set
             {
-                m_multipartType = value;
+                m_messageDataType = value;
             }
         }
 

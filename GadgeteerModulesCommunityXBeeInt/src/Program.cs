@@ -41,7 +41,7 @@ namespace Gadgeteer.Modules.Community.XBee.InteractiveConsole
             #endregion
 
             xbeeClient.RecordBytesReceivedHistory = true;
-            xbeeClient.TestCompleted += new TestCompletedEventHandler(client1_TestCompleted);
+            xbeeClient.TestCompleted += new TestCompletedEventHandler(xbeeClient_TestCompleted);
             xbeeClient.StringReceived += new StringReceivedEventHandler(xbeeClient_StringReceived);
             xbeeClient.PictureReceived += new PictureReceivedEventHandler(xbeeClient_PictureReceived);
             Console.WriteLine("Enter 'history' to print the raw bytes received history to debug window");
@@ -102,7 +102,7 @@ namespace Gadgeteer.Modules.Community.XBee.InteractiveConsole
             Console.WriteLine(e.Message);
         }
 
-        static void client1_TestCompleted(object sender, TestCompletedEventArgs e)
+        static void xbeeClient_TestCompleted(object sender, TestCompletedEventArgs e)
         {
             Console.WriteLine("testCompleted: " + e.Test.ToString());
         }
