@@ -47,7 +47,7 @@ namespace Gadgeteer.Modules.Community.XBee
             buffer[16] = 0; //options
             Array.Copy(data, 0, buffer, 17, data.Length);
             //fill in the check sum
-            buffer[buffer.Length - 1] = (byte)(CalculateChecksum(buffer));
+            buffer[buffer.Length - 1] = (byte)CalculateChecksum(buffer);
             return buffer;
         }
 
@@ -91,7 +91,7 @@ namespace Gadgeteer.Modules.Community.XBee
             buffer[16] = 0; //options
             Array.Copy(data, 0, buffer, 17, data.Length);
             //fill in the check sum
-            buffer[buffer.Length - 1] = (byte)(CalculateChecksum(buffer));
+            buffer[buffer.Length - 1] = (byte)CalculateChecksum(buffer);
             return buffer;
         }
 
@@ -144,9 +144,7 @@ namespace Gadgeteer.Modules.Community.XBee
                 checkSum += message[i];
             }
 
-            int length255 = 0xFF & checkSum;
-            int output = 0xFF - length255;
-            return (ushort)output;
+            return (ushort)(0xFF - (0xFF & checkSum));
         }
     }
 }

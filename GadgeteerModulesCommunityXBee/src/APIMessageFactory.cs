@@ -14,7 +14,7 @@ namespace Gadgeteer.Modules.Community.XBee
 
         public static ATResponse CreateATResponse(byte[] message)
         {
-            ATResponse atResponse = null;
+            ATResponse atResponse;
 
             if (message == null || message.Length < 7)
             {

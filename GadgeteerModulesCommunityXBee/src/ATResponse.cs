@@ -19,7 +19,7 @@ namespace Gadgeteer.Modules.Community.XBee
         {
             EnsureLength(message, 8);
 
-            char[] charbuf = new char[2] { Convert.ToChar((ushort)message[5]), Convert.ToChar((ushort)message[6]) };
+            char[] charbuf = new char[2] { Convert.ToChar(message[5]), Convert.ToChar(message[6]) };
             ATCommand = new string(charbuf);
             CommandStatus = message[7];
                 

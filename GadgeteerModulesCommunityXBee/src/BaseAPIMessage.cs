@@ -69,25 +69,15 @@ namespace Gadgeteer.Modules.Community.XBee
 
         public override string ToString()
         {
-            var result = string.Empty;
-            try
-            {
-                var messageBody = MessageBodyToString();
-                var messageBodyText = messageBody == string.Empty ? string.Empty : "Message Body: \n" + MessageBodyToString() + "\n";
+            var messageBody = MessageBodyToString();
+            var messageBodyText = messageBody == string.Empty ? string.Empty : "Message Body: \n" + messageBody + "\n";
 
-                result = MessageTypeToString() +
-                "\nMessage Byte Count: " + MessageByteCount.ToString() +
-                "\nMessage Type: " + MessageTypeToString() +
-                "\nFrame ID: " + FrameId.ToString() + "\n" +
-                messageBodyText +
-                "Checksum: " + CheckSum.ToString() + "\n";
-            }
-            catch (Exception)
-            {     
-                throw;
-            }
-
-            return result;
+            return MessageTypeToString() +
+            "\nMessage Byte Count: " + MessageByteCount.ToString() +
+            "\nMessage Type: " + MessageTypeToString() +
+            "\nFrame ID: " + FrameId.ToString() + "\n" +
+            messageBodyText +
+            "Checksum: " + CheckSum.ToString() + "\n";
         }
 
         protected abstract string MessageTypeToString();

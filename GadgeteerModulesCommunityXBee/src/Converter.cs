@@ -58,7 +58,7 @@ namespace Gadgeteer.Modules.Community.XBee
             for (int i = returnVal.Length - 1; i >= 0; i--)
             {
                 returnVal[i] = (byte)input;
-                input = (UInt32)(input >> 8);
+                input = input >> 8;
             }
 
             return returnVal;

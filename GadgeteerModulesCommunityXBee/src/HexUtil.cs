@@ -17,8 +17,7 @@ namespace Gadgeteer.Modules.Community.XBee
             // "0xC8".
             chars[2] = GetHexValue(b / 16);
             chars[3] = GetHexValue(b % 16);
-            string output = new string(chars);
-            return output;
+            return new string(chars);
         }
 
         public static string ToHexString(byte[] bytes)

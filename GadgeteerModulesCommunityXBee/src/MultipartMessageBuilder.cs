@@ -12,7 +12,7 @@ namespace Gadgeteer.Modules.Community.XBee
         public static TransmitRequest[] BuildMultipartMessage(NodeDescription destinationNode, byte[] data, MessageDataTypeEnum messageDataType, ushort correlationId)
         {
             var maxPayloadPerPacket = 78;
-            var numPackets = (int)Math.Ceiling((double)data.Length / (double)maxPayloadPerPacket);
+            var numPackets = (int)Math.Ceiling((double)data.Length / maxPayloadPerPacket);
 
             var multipartMessage = new TransmitRequest[numPackets];
 

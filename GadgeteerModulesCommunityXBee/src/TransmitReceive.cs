@@ -153,13 +153,11 @@ namespace Gadgeteer.Modules.Community.XBee
             // In a frame with no escapes the data begins at index 15. Each 0x7D found before that
             // point adds one header byte, so the data start moves right by one and the scan window
             // grows with it. Example: one 0x7D at index 6 gives firstByte 16.
-            int numEscapes = 0;
             int firstByte = 15;
             for (int i = 1; i < firstByte && i < message.Length; i++)
             {
                 if (message[i] == 0x7D)
                 {
-                    numEscapes++;
                     firstByte++;
                 }
             }

@@ -89,11 +89,11 @@ namespace Gadgeteer.Modules.Community.XBee
             // The two address bytes are big-endian: bytes 0x12 and 0x34 give 0x1234, which is
             // 4660.
             DestinationAddress = (UInt16)((message[5] << 8) + message[6]);
-            TransmitRetryCount = (UInt16)message[7];
+            TransmitRetryCount = message[7];
             // The string tests count a frame as delivered only when this value is 0.
             // APIMessageBuilder.BuildTransmitStatus writes its argument at this same index.
-            DeliveryStatus = (UInt16)message[8];
-            DiscoveryStatus = (UInt16)message[9];
+            DeliveryStatus = message[8];
+            DiscoveryStatus = message[9];
         }
 
         public override string MessageBodyToString()

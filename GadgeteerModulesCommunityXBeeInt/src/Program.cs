@@ -47,7 +47,7 @@ namespace Gadgeteer.Modules.Community.XBee.InteractiveConsole
             Console.WriteLine("Enter 'history' to print the raw bytes received history to debug window");
             Console.WriteLine("Enter 'test' to run the functional test Suite'");
             Console.WriteLine("Enter 'send {your message}' to broadcast send a message, for example, 'send hello world!'");
-            string line = string.Empty;
+            string line;
             const string methodSend = "send";
             while ((line = Console.ReadLine()) != null && line.ToLower() != "exit")
             {
