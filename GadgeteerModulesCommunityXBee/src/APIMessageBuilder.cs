@@ -25,10 +25,10 @@ namespace Gadgeteer.Modules.Community.XBee
             // checksum after. Example: "hello world" is 11 bytes, giving a 29-byte frame whose
             // length byte is 25 and whose checksum sits at index 28.
             byte[] buffer = new byte[length];
-            buffer[0] = 0x7E;
+            buffer[0] = (byte)APIMessageEnum.StartDelimiter;
             buffer[1] = 0; //MSB of packet size - always 0
             buffer[2] = (byte)(buffer.Length - 4); //LSB of packet size - maximum packet size is only 100 bytes, so this fits
-            buffer[3] = 0x10;
+            buffer[3] = (byte)APIMessageEnum.TransmitRequest;
             // Only the low byte of correlationId is sent, so 0x0102 goes out as 0x02.
             buffer[4] = (byte)correlationId;
             buffer[5] = 0;
@@ -60,10 +60,10 @@ namespace Gadgeteer.Modules.Community.XBee
         {
             int length = data.Length + 18;
             byte[] buffer = new byte[length];
-            buffer[0] = 0x7E;
+            buffer[0] = (byte)APIMessageEnum.StartDelimiter;
             buffer[1] = 0; //MSB of packet size - always 0
             buffer[2] = (byte)(buffer.Length - 4); //LSB of packet size - maximum packet size is only 100 bytes, so this fits
-            buffer[3] = 0x10;
+            buffer[3] = (byte)APIMessageEnum.TransmitRequest;
             buffer[4] = (byte)correlationId;
             //64-bit destination address
             byte[] highBytes = Converter.ToByteArray(nodeDescription.SerialNumberHigh);
@@ -98,10 +98,10 @@ namespace Gadgeteer.Modules.Community.XBee
         public static byte[] BuildATCommand(string atCommand, ushort correlationId)
         {
             byte[] buffer = new byte[8];
-            buffer[0] = 0x7E;
+            buffer[0] = (byte)APIMessageEnum.StartDelimiter;
             buffer[1] = 0; //MSB of packet size - always 0
             buffer[2] = 4; //LSB of packet size - fixed at 4
-            buffer[3] = 0x08; //frame type - fixed at 0x08
+            buffer[3] = (byte)APIMessageEnum.ATCommand; //frame type
             buffer[4] = (byte)correlationId;
             // Only the first two characters are sent, each cut to its low byte. A string shorter
             // than two characters throws IndexOutOfRangeException.
@@ -116,10 +116,10 @@ namespace Gadgeteer.Modules.Community.XBee
             // The result has a fixed layout. TransmitStatus.ParseMessageBody reads deliveryStatus
             // back from index 8 and a DestinationAddress built from bytes 5 and 6.
             byte[] buffer = new byte[11];
-            buffer[0] = 0x7E;
+            buffer[0] = (byte)APIMessageEnum.StartDelimiter;
             buffer[1] = 0; //MSB of packet size - always 0
             buffer[2] = 7; //LSB of packet size - fixed at 7
-            buffer[3] = 0x8B; //frame type - fixed at 0x8B
+            buffer[3] = (byte)APIMessageEnum.TransmitStatus; //frame type
             buffer[4] = 1;
             buffer[5] = 0x8D;
             buffer[6] = 0x84;

@@ -60,7 +60,7 @@ namespace Gadgeteer.Modules.Community.XBee
 
         protected virtual void ParseCommandData(byte[] message)
         { 
-            if(CommandStatus != 0)
+            if(CommandStatus != (ushort)APIMessageEnum.OK)
                 return;
 
             switch (ATCommand)
@@ -90,7 +90,7 @@ namespace Gadgeteer.Modules.Community.XBee
         protected virtual string CommandDataToString()
         {
             string returnedValueString = string.Empty;
-            if (CommandStatus != 0)
+            if (CommandStatus != (ushort)APIMessageEnum.OK)
                 return returnedValueString;
 
             switch (ATCommand)

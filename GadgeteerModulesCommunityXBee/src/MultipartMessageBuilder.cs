@@ -22,7 +22,7 @@ namespace Gadgeteer.Modules.Community.XBee
             {
                 packetSize = (data.Length - totalBytesSent) >= maxPayloadPerPacket ? maxPayloadPerPacket : data.Length - totalBytesSent;
                 var packet = new byte[packetSize + 4];
-                packet[0] = 124; // important
+                packet[0] = (byte)APIMessageEnum.MultiPartMessage; // important
                 packet[1] = (byte)multipartMessage.Length; // important. This is the total number of packets in the complete message
                 packet[2] = (byte)i;
                 packet[3] = (byte)messageDataType;

@@ -134,7 +134,7 @@ namespace Gadgeteer.Modules.Community.XBee
 
         protected override ushort  MessageType
         {
-            get { return 0x90; }
+            get { return (ushort)APIMessageEnum.TransmitReceive; }
         }
 
         protected override string MessageTypeToString()
@@ -156,7 +156,7 @@ namespace Gadgeteer.Modules.Community.XBee
             int firstByte = 15;
             for (int i = 1; i < firstByte && i < message.Length; i++)
             {
-                if (message[i] == 0x7D)
+                if (message[i] == (byte)APIMessageEnum.EscapedByte)
                 {
                     firstByte++;
                 }
@@ -184,7 +184,7 @@ namespace Gadgeteer.Modules.Community.XBee
             // A first data byte of 0x7C marks a four-byte header holding the total packet count,
             // this packet's ordinal and the data type, in that order; the data then starts four
             // bytes later.
-            if(message[firstByte] == 0x7C)
+            if(message[firstByte] == (byte)APIMessageEnum.MultiPartMessage)
             {
                 if (firstByte + 3 >= message.Length)
                 {

@@ -63,7 +63,7 @@ namespace Gadgeteer.Modules.Community.XBee
 
         protected override ushort MessageType
         {
-            get { return 0x8B; }
+            get { return (ushort)APIMessageEnum.TransmitStatus; }
         }
 
         public override void ParseMessageBody(byte[] message)
